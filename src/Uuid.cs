@@ -1,0 +1,36 @@
+using System;
+using Microsoft.Win32;
+
+namespace CameraSurveyProgram
+{
+    public class Uuid
+    {
+
+        //UUIDをレジストリから取得し返す
+        public static string GetUuid()
+        {
+            return RegistryAccessor.GetRegistryValue<string>(CommonStrings.REG_CSP_KEYNAME, "UUID", Microsoft.Win32.Registry.CurrentUser);
+        }
+
+        //UUIDをレジストリに登録
+        public static void SetUuid(string uuid)
+        {
+            RegistryAccessor.SetRegistryValue<string>(CommonStrings.REG_CSP_KEYNAME, "UUID", Microsoft.Win32.Registry.CurrentUser, uuid);
+        }
+
+        //------------- UUIDを作成してレジストリに登録
+        public static string MakeUuid()
+        {
+            string ret = string.Empty;
+            System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US", false);
+            System.Guid g = System.Guid.NewGuid();
+            ret = g.ToString();
+            // Uppercasing uses a fixed en-US culture, so the result does not depend on the user's
+            // locale.
+            ret = "{" + ret.ToUpper(ci) + "}";
+            SetUuid(ret);
+
+            return ret;
+        }
+    }
+}
