@@ -21,5 +21,6 @@ namespace CameraSurveyProgram
         public static readonly string NNIPTXmlVersion = "15111";
         public static readonly string MRPXmlVersion = "15112";
         public static readonly string MRVXmlVersion = "15113";
+        public static readonly string DP3CXmlVersion = "15114";
     }
 }

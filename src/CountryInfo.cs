@@ -197,9 +197,9 @@ namespace CameraSurveyProgram
                 // The locations are tried in list order. The app's own shared key is read before
                 // the CCLInfo or CameraSurveyProgram fallback.
                 registoryValue = RegistryAccessor.GetRegistryValue<string>(
-                    subKeyName: regData[0],// サブキー文字列
-                    key: regData[1],       // 引数キー
-                    registoryKey: Microsoft.Win32.Registry.LocalMachine
+                    keyName: regData[0],// サブキー文字列
+                    valueName: regData[1], // 引数キー
+                    regKey: Microsoft.Win32.Registry.LocalMachine
                 );
                 if (String.IsNullOrEmpty(registoryValue))
                     continue;

@@ -22,6 +22,7 @@ namespace CameraSurveyProgram
         public static readonly string NNIPT         = "NNIPT";
         public static readonly string MRP           = "MRP";
         public static readonly string MRV           = "MRV";
+        public static readonly string DP3C          = "DP3C";
         public static readonly string Camera        = "Camera";
     }
 }

@@ -36,7 +36,8 @@ namespace CameraSurveyProgram
             { "CRD", CrdCompatibleList },
             { "CPA", CpaCompatibleList },
             { "MRP", MrpCompatibleList },
-            { "MRV", MrvCompatibleList }
+            { "MRV", MrvCompatibleList },
+            { "DP3C", Dp3cCompatibleList }
         };
 
         /// <summary>
@@ -53,6 +54,7 @@ namespace CameraSurveyProgram
         protected static string[] CpaCompatibleList = new[]{ string.Empty };
         protected static string[] MrpCompatibleList = new[]{ string.Empty };
         protected static string[] MrvCompatibleList = new[]{ string.Empty };
+        protected static string[] Dp3cCompatibleList = new[]{ string.Empty };
         protected static string[] EULauncherCompatibleList = new[]{ string.Empty };
         protected static string[] CameraCompatibleList = new[]
             {
