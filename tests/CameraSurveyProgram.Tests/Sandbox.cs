@@ -6,8 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Security;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace CameraSurveyProgram.Tests
@@ -119,36 +117,27 @@ namespace CameraSurveyProgram.Tests
                 + "\" Version=\"1.2.3\">\n" + elements + "\n  </AppInfo>\n</CameraSurveyProgram>\n");
         }
 
-        public ProcessStartInfo LauncherStart(params string[] args)
+        /// <summary>
+        /// Runs the launcher to its end.
+        /// </summary>
+        public void Run(params string[] args)
         {
             var start = new ProcessStartInfo("mono")
             {
                 Arguments = string.Join(" ", new[] { Path.Combine(StubsDir, "CspLauncher", OutputPart, "CspLauncher.exe") }.Concat(args).Select(Quote)),
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
+                UseShellExecute = false
             };
             foreach (var pair in Environment)
             {
                 start.EnvironmentVariables[pair.Key] = pair.Value;
             }
-            return start;
-        }
-
-        /// <summary>
-        /// Runs the launcher to its end and returns its exit code.
-        /// </summary>
-        public int Run(params string[] args)
-        {
-            using (Process process = Process.Start(LauncherStart(args)))
+            using (Process process = Process.Start(start))
             {
-                string output = process.StandardOutput.ReadToEndAsync().Result + process.StandardError.ReadToEnd();
                 if (!process.WaitForExit(120000))
                 {
                     process.Kill();
-                    throw new TimeoutException("launcher did not end: " + output);
+                    throw new TimeoutException("the launcher did not end");
                 }
-                return process.ExitCode;
             }
         }
 
