@@ -83,18 +83,22 @@ namespace CameraSurveyProgram.Tests
 
         public string GetUserValue(string key, string name)
         {
-            string file = Path.Combine(Home, ".mono", "registry", "CurrentUser", key.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+            string file = ValuesFile(Path.Combine(Home, ".mono", "registry", "CurrentUser"), key);
             return XDocument.Load(file).Root.Elements("value").First(e => (string)e.Attribute("name") == name).Value;
         }
 
         /// <summary>
         /// Mono keeps each registry key as a folder of lower-case names holding values.xml.
         /// </summary>
+        private static string ValuesFile(string hive, string key)
+        {
+            return Path.Combine(hive, key.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+        }
+
         private static void SetValue(string hive, string key, string name, object value)
         {
-            string dir = Path.Combine(hive, key.ToLowerInvariant().Replace('\\', '/'));
-            string file = Path.Combine(dir, "values.xml");
-            Directory.CreateDirectory(dir);
+            string file = ValuesFile(hive, key);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
             XDocument values = File.Exists(file) ? XDocument.Load(file) : new XDocument(new XElement("values"));
             values.Root.Elements("value").Where(e => (string)e.Attribute("name") == name).Remove();
             values.Root.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", value is int ? "int" : "string"), value.ToString()));
