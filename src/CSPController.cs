@@ -165,6 +165,10 @@ namespace CameraSurveyProgram
                     Logging.WriteLog("");
                     Logging.WriteLog("---  exeCommand: " + exeCommand + "  exeReceivePath: " + exeReceivePath + " ---");
 
+                    // 日時の再計算
+                    Datetime = DateTimeOffset.Now;
+                    Logging.WriteLog("    DateTime = " + Datetime.ToString(CommonStrings.DATETIME_FILENAME, CultureInfo));
+
                     if (isRestartMax)
                     {
                         Logging.WriteLog("Restart Max !!");
@@ -217,7 +221,7 @@ namespace CameraSurveyProgram
                         else
                         {
                             // 通常のファイルの再送出し処理
-                            exeReceivePath = MoveXmlFile(exeReceivePath, "CSP");
+                            exeReceivePath = MoveXmlFile(exeReceivePath, AppMode.isSendMode(exeCommand) ? exeCommand : "CSP");
                         }
 
                         Logging.WriteLog("    network check");

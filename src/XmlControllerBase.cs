@@ -197,7 +197,7 @@ namespace CameraSurveyProgram
                         var dir = Environment.GetFolderPath( Environment.SpecialFolder.DesktopDirectory );
                         var datetime = CSPController.Datetime.ToString( CommonStrings.DATETIME_FILENAME, CSPController.CultureInfo );
                         // File.Copy throws if the CSPLog folder does not exist or the name is
-                        // already taken. The millisecond timestamp keeps names apart between runs.
+                        // already taken. The millisecond timestamp, set afresh for each command, keeps names apart.
                         string fileName = dir + @"\CSPLog\" + item.TargetTag + "_" + datetime + ".xml";
                         File.Copy( xmlName, fileName );
                     }

@@ -46,6 +46,24 @@ namespace CameraSurveyProgram.Tests
         }
 
         [Fact]
+        public void AnInputQueuedByARunThatStopsIsSentByTheNextRun()
+        {
+            using (var box = Dpp4Box())
+            {
+                box.Environment["DISPLAY"] = "";
+                box.Run("SendData_DPP4", Dpp4Survey(box, "first.xml", "first"));
+
+                Assert.Single(Directory.GetFiles(Path.Combine(box.Temp, "CameraSurveyProgram")));
+                Assert.Empty(box.ReceivedFiles());
+
+                box.Environment["DISPLAY"] = System.Environment.GetEnvironmentVariable("DISPLAY");
+                box.Run("SendData_DPP4", Dpp4Survey(box, "second.xml", "second"));
+
+                Assert.Equal(new[] { "first", "second" }, SentValues(box));
+            }
+        }
+
+        [Fact]
         public void QueuedErrorLogsAreResentToTheirServer()
         {
             using (var box = new Sandbox())

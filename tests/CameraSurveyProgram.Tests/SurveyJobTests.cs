@@ -168,6 +168,27 @@ namespace CameraSurveyProgram.Tests
             }
         }
 
+        [Fact]
+        public void TwoCommandsInOneRunSendAllFilesAndKeepACopyOfEachInput()
+        {
+            using (var box = new Sandbox())
+            {
+                box.Consent("EOSUtility3", Eu3Shared);
+                box.Consent("DigitalPhotoProfessional4", Sandbox.CspKey);
+                string log = Path.Combine(box.Desktop, "CSPLog");
+                Directory.CreateDirectory(log);
+                File.WriteAllText(Path.Combine(log, "CSPLog.txt"), "");
+                string eu3 = box.Survey("eu3.xml", "EOS Utility 3", "<LvDisplay Type=\"EU3\">5</LvDisplay>" + CameraValues);
+                string dpp4 = box.Survey("dpp4.xml", "Digital Photo Professional 4", "<Value Type=\"DPP4\">v</Value>");
+
+                box.Run("SendData|SendData_DPP4", eu3 + "|" + dpp4);
+
+                Assert.Equal(new[] { "Camera", "Digital Photo Professional 4", "EOS Utility 3" }, box.ReceivedFiles().Select(AppName).OrderBy(n => n));
+                Assert.Equal(2, Directory.GetFiles(log, "received_*.xml").Length);
+                Assert.False(Directory.Exists(Path.Combine(box.Temp, "CameraSurveyProgram")));
+            }
+        }
+
         [Theory]
         [InlineData("SendData|SendData_Unknown", false)]
         [InlineData("SendData|SendData_DPP4", true)]
