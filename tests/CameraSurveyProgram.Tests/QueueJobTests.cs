@@ -31,7 +31,7 @@ namespace CameraSurveyProgram.Tests
         {
             using (var box = Dpp4Box())
             {
-                string queue = Path.Combine(box.Temp, "CameraSurveyProgram");
+                string queue = box.SurveyQueue;
                 Directory.CreateDirectory(queue);
                 File.Move(Dpp4Survey(box, "q.xml", "queued"), Path.Combine(queue, "SendData_DPP420261201_101010_100.xml"));
                 string old = Path.Combine(queue, "SendData_DPP420261120_101010_100.xml");
@@ -53,7 +53,7 @@ namespace CameraSurveyProgram.Tests
                 box.Environment["DISPLAY"] = "";
                 box.Run("SendData_DPP4", Dpp4Survey(box, "first.xml", "first"));
 
-                Assert.Single(Directory.GetFiles(Path.Combine(box.Temp, "CameraSurveyProgram")));
+                Assert.Single(Directory.GetFiles(box.SurveyQueue));
                 Assert.Empty(box.ReceivedFiles());
 
                 box.Environment["DISPLAY"] = System.Environment.GetEnvironmentVariable("DISPLAY");
@@ -92,7 +92,7 @@ namespace CameraSurveyProgram.Tests
                 box.Run("SendData_DPP4", input, "-restartcount", "6");
 
                 Assert.False(File.Exists(input));
-                Assert.Single(Directory.GetFiles(Path.Combine(box.Temp, "CameraSurveyProgram"), "SendData_DPP4*.xml"));
+                Assert.Single(Directory.GetFiles(box.SurveyQueue, "SendData_DPP4*.xml"));
                 Assert.Empty(box.ReceivedFiles());
 
                 box.Run("SendData_DPP4", Dpp4Survey(box, "second.xml", "second"));
@@ -132,7 +132,7 @@ namespace CameraSurveyProgram.Tests
                     box.Run("SendData_DPP4", input, "-restartcount", "5");
 
                     Assert.True(File.Exists(input));
-                    string queue = Path.Combine(box.Temp, "CameraSurveyProgram");
+                    string queue = box.SurveyQueue;
                     for (int i = 0; i < 600 && File.Exists(input); i++)
                     {
                         Thread.Sleep(100);

@@ -28,6 +28,7 @@ namespace CameraSurveyProgram.Tests
         public string Home => Path.Combine(Root, "home");
         public string Desktop => Path.Combine(Home, "Desktop");
         public string Temp => Path.Combine(Root, "tmp");
+        public string SurveyQueue => Path.Combine(Temp, "CameraSurveyProgram");
         public string Received => Path.Combine(Root, "received");
         public string Rmds => Path.Combine(Root, "rmds");
         public string Uploads => Path.Combine(Root, "uploads");
@@ -103,6 +104,17 @@ namespace CameraSurveyProgram.Tests
             values.Root.Elements("value").Where(e => (string)e.Attribute("name") == name).Remove();
             values.Root.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", value is int ? "int" : "string"), value.ToString()));
             values.Save(file);
+        }
+
+        /// <summary>
+        /// Turns on the run's log and copies: Desktop/CSPLog holding CSPLog.txt. Gives the folder.
+        /// </summary>
+        public string CspLog()
+        {
+            string log = Path.Combine(Desktop, "CSPLog");
+            Directory.CreateDirectory(log);
+            File.WriteAllText(Path.Combine(log, "CSPLog.txt"), "");
+            return log;
         }
 
         public string Input(string fileName, string content)

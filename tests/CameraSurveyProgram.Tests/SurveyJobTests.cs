@@ -37,9 +37,7 @@ namespace CameraSurveyProgram.Tests
             using (var box = new Sandbox())
             {
                 box.Consent("EOSUtility3", Eu3Shared);
-                string log = Path.Combine(box.Desktop, "CSPLog");
-                Directory.CreateDirectory(log);
-                File.WriteAllText(Path.Combine(log, "CSPLog.txt"), "");
+                string log = box.CspLog();
                 string input = box.Survey("eu3.xml", "EOS Utility 3",
                     "<ConnectionType>USB</ConnectionType><LvDisplay Type=\"EU3\">5</LvDisplay>" + CameraValues);
 
@@ -175,9 +173,7 @@ namespace CameraSurveyProgram.Tests
             {
                 box.Consent("EOSUtility3", Eu3Shared);
                 box.Consent("DigitalPhotoProfessional4", Sandbox.CspKey);
-                string log = Path.Combine(box.Desktop, "CSPLog");
-                Directory.CreateDirectory(log);
-                File.WriteAllText(Path.Combine(log, "CSPLog.txt"), "");
+                string log = box.CspLog();
                 string eu3 = box.Survey("eu3.xml", "EOS Utility 3", "<LvDisplay Type=\"EU3\">5</LvDisplay>" + CameraValues);
                 string dpp4 = box.Survey("dpp4.xml", "Digital Photo Professional 4", "<Value Type=\"DPP4\">v</Value>");
 
@@ -185,7 +181,7 @@ namespace CameraSurveyProgram.Tests
 
                 Assert.Equal(new[] { "Camera", "Digital Photo Professional 4", "EOS Utility 3" }, box.ReceivedFiles().Select(AppName).OrderBy(n => n));
                 Assert.Equal(2, Directory.GetFiles(log, "received_*.xml").Length);
-                Assert.False(Directory.Exists(Path.Combine(box.Temp, "CameraSurveyProgram")));
+                Assert.False(Directory.Exists(box.SurveyQueue));
             }
         }
 
