@@ -259,7 +259,7 @@ namespace CameraSurveyProgram
 					agreeStrings = item;
 				}
             }
-			if (AppMode.isChangeAgreement(this.Command))
+			if (AppMode.isChangeAgreement(this.Command) && agreeStrings != null)
 			{
 				// 変更アグリーメントの場合はいつもの文章を消す。
 				Logging.WriteLog("pre1 string clear");
@@ -336,6 +336,11 @@ namespace CameraSurveyProgram
 			// テキストxmlを取得しフォーマットを確認
 			Logging.WriteLog("  [text]");
 			AgreeStrings agreeStrings = ProcessAgreeText(agreeXmlName);
+			if (agreeStrings == null)
+			{
+				Logging.WriteLog("        agree text error");
+				return AgreeState.AgreeError;
+			}
 
 			// アグリーメントウィンドウ
 			Logging.WriteLog("  [window]");

@@ -107,8 +107,8 @@ namespace CameraSurveyProgram
         /// <param name="appMode">アプリケーションモード</param>
         /// <returns>true:CSPのアプリケーションモード, false:EU3やITU2のアプリケーションモード</returns>
         public static bool isAppMode(string appMode) {
-            // This throws for unknown strings rather than returning false, because both checks use
-            // the dictionary indexer.
+            // An unknown string is answered before the two checks, whose dictionary indexer throws.
+            if (!AppModeDictionary.ContainsKey(appMode)) return false;
             if (isSendMode(appMode)) return true;
             if (isSettingMode(appMode)) return true;
             return false;

@@ -40,8 +40,11 @@ namespace CameraSurveyProgram
         private string MakeCheckSum(string dataString)
         {
             byte[] uniDataArray = Encoding.UTF8.GetBytes(dataString);
-            MD5CryptoServiceProvider md5Crypt = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] checkBytes = md5Crypt.ComputeHash(uniDataArray);
+            byte[] checkBytes;
+            using (MD5CryptoServiceProvider md5Crypt = new System.Security.Cryptography.MD5CryptoServiceProvider())
+            {
+                checkBytes = md5Crypt.ComputeHash(uniDataArray);
+            }
             StringBuilder sb = new StringBuilder();
             foreach (byte item in checkBytes)
             {

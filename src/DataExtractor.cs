@@ -71,6 +71,7 @@ namespace CameraSurveyProgram
             }
 
             string appName = string.Empty;
+            AppVersion = string.Empty;
 
             foreach (XmlAttribute attr in rootAppInfo.Attributes)
             {
@@ -88,8 +89,6 @@ namespace CameraSurveyProgram
                 return null;
             }
 
-            // A stale AppVersion from a previous file can satisfy this check when the current file
-            // lacks a Version attribute.
             if (string.IsNullOrEmpty(AppVersion))
             {
                 return null;
@@ -105,8 +104,8 @@ namespace CameraSurveyProgram
                 string scope = string.Empty;
                 // The scope comes from an element only when it has exactly one attribute, whatever
                 // that attribute's name. Elements with zero or several attributes are matched only
-                // through the compatible list.
-                if (childNode.Attributes.Count == 1)
+                // through the compatible list. A comment or text node has no attributes at all.
+                if (childNode.Attributes?.Count == 1)
                 {
                     scope = childNode.Attributes[0].Value;
                 }

@@ -5,17 +5,16 @@ namespace CameraSurveyProgram
     public class IJPLMCOM {
         public IJPLMCOM() { }
         /// <summary>
-        /// This constructor sends a single file as item count 1. The handle is closed only when the
-        /// send reports success.
+        /// This constructor sends a single file as item count 1. The handle is closed whatever the
+        /// send reports.
         /// </summary>
         public IJPLMCOM(string url, string fileName) {
             unsafe {
                 uint* pResponse = stackalloc uint[256];
                 IntPtr plog = NativeMethods.OpenLogServer(url, null, null, pResponse);
                 //LogServerにログファイル送信
-                if(NativeMethods.SendLogServer(plog, fileName, 1)){
-                    NativeMethods.CloseLogServer(plog);
-                }
+                NativeMethods.SendLogServer(plog, fileName, 1);
+                NativeMethods.CloseLogServer(plog);
             }
         }
         unsafe public IntPtr OpenServer(string url)

@@ -22,8 +22,9 @@ namespace CameraSurveyProgram
             var instances = searcher.GetInstances();
             foreach ( ManagementObject item in instances )
             {
-                // Add throws on a second processor instance, so one "Processor" entry is assumed.
-                Dictionary.Add( "Processor", Convert.ToString( item["Name"] ) );
+                // One "Processor" entry: a second processor instance, as on a two-socket machine,
+                // replaces the first.
+                Dictionary[ "Processor" ] = Convert.ToString( item["Name"] );
             }
             Dictionary.Add("OSArchitecture", OSArchitecture);
             Dictionary.Add( "MemoryMB", MemorySize );

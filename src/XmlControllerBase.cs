@@ -165,10 +165,10 @@ namespace CameraSurveyProgram
                     // and the extracted names must therefore never collide.
                     mergedData.Add( "DevID", item.AppNameBase );
                 }
-                else if ( item.TargetTag == TargetTag.Camera )
+                else if ( item.TargetTag == TargetTag.Camera && extractedData != null && extractedData.ContainsKey( "ModelID" ) )
                 {
-                    // Throws if the extracted data is null or has no ModelID, even though
-                    // extractedData is null-checked further down.
+                    // Without a ModelID the item has no DevID. With no camera values at all its
+                    // data stays empty, and MakeFile writes no file for it.
                     string spec = extractedData["ModelID"];
                     mergedData.Add( "DevID", spec );
                 }

@@ -16,8 +16,7 @@ namespace CameraSurveyProgram.Tests
             Assert.True(AppMode.isSettingMode(AppMode.ConfirmAgree));
             Assert.False(AppMode.isSendMode(AppMode.ChangeAgree));
             Assert.True(AppMode.isAppMode(AppMode.MRV));
-            // An unknown command is not answered with false: the parameter check ends the run.
-            Assert.Throws<KeyNotFoundException>(() => AppMode.isAppMode("SendData_Unknown"));
+            Assert.False(AppMode.isAppMode("SendData_Unknown"));
         }
 
         [Fact]

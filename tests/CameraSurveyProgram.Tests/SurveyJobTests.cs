@@ -121,17 +121,33 @@ namespace CameraSurveyProgram.Tests
         }
 
         [Theory]
+        [InlineData("", "EOS Utility 3")]
+        [InlineData("<!-- camera -->" + CameraValues, "Camera|EOS Utility 3")]
+        public void SendDataSendsTheFilesThatTheInputHasValuesFor(string elements, string expectedNames)
+        {
+            using (var box = new Sandbox())
+            {
+                box.Consent("EOSUtility3", Eu3Shared);
+
+                box.Run("SendData", box.Survey("eu3.xml", "EOS Utility 3", "<LvDisplay Type=\"EU3\">5</LvDisplay>" + elements));
+
+                Assert.Equal(expectedNames.Split('|'), box.ReceivedFiles().Select(AppName).OrderBy(n => n));
+            }
+        }
+
+        [Theory]
         [InlineData("stored Non_Agreement")]
         [InlineData("country CN")]
         [InlineData("index without the country")]
         [InlineData("index missing")]
         [InlineData("ConfirmAgreementStatus")]
+        [InlineData("agreement text without the language")]
         public void ConsentAndCountryGatesSendNothing(string gate)
         {
             using (var box = new Sandbox())
             {
                 box.Consent("EOSUtility3", Eu3Shared,
-                    gate == "stored Non_Agreement" ? AgreeState.Non_Agreement : AgreeState.Agreement,
+                    gate == "stored Non_Agreement" ? AgreeState.Non_Agreement : gate.StartsWith("agreement text") ? AgreeState.Unconfirmed : AgreeState.Agreement,
                     gate == "country CN" ? "CN" : "JP");
                 if (gate == "index without the country")
                 {
@@ -141,12 +157,14 @@ namespace CameraSurveyProgram.Tests
                 {
                     File.Delete(Path.Combine(box.Rmds, "csp_eosutility3_agree_index_afterkisa.xml"));
                 }
+                File.WriteAllText(Path.Combine(box.Rmds, "agree_0001.xml"), "<CSPAgreeText Format=\"0001\"><Text Lang=\"fr\"><Title>t</Title></Text></CSPAgreeText>");
                 string input = box.Survey("eu3.xml", "EOS Utility 3", "<LvDisplay Type=\"EU3\">5</LvDisplay>" + CameraValues);
 
                 box.Run(gate == "ConfirmAgreementStatus" ? "ConfirmAgreementStatus" : "SendData", input);
 
                 Assert.Empty(box.ReceivedFiles());
                 Assert.False(File.Exists(input));
+                Assert.Empty(Directory.GetFiles(box.Temp, "*", SearchOption.AllDirectories));
             }
         }
 
