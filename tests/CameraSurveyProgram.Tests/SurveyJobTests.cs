@@ -147,7 +147,7 @@ namespace CameraSurveyProgram.Tests
             using (var box = new Sandbox())
             {
                 box.Consent("EOSUtility3", Eu3Shared,
-                    gate == "stored Non_Agreement" ? AgreeState.Non_Agreement : gate.StartsWith("agreement text") ? AgreeState.Unconfirmed : AgreeState.Agreement,
+                    gate == "stored Non_Agreement" ? AgreeState.Non_Agreement : gate == "agreement text without the language" ? AgreeState.Unconfirmed : AgreeState.Agreement,
                     gate == "country CN" ? "CN" : "JP");
                 if (gate == "index without the country")
                 {
