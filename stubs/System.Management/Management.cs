@@ -46,7 +46,7 @@ namespace System.Management
             switch (className)
             {
                 case "Win32_Processor":
-                    instances.Add(new ManagementObject(new Dictionary<string, object> { { "Name", ProcInfo("/proc/cpuinfo", "model name") } }));
+                    instances.Add(new ManagementObject(new Dictionary<string, object> { { "Name", ProcInfo("/proc/cpuinfo", "model name", "CPU part") } }));
                     break;
                 case "Win32_PhysicalMemory":
                     // /proc/meminfo gives "MemTotal: 16318324 kB"; WMI's Capacity is in bytes.
@@ -67,11 +67,13 @@ namespace System.Management
         }
 
         /// <summary>
-        /// The value after the colon of the first "name : value" line of a /proc file.
+        /// The value after the colon of the first "name : value" line of a /proc file, for the first
+        /// of the names that the file has (an ARM /proc/cpuinfo has "CPU part", not "model name").
         /// </summary>
-        private static string ProcInfo(string file, string name)
+        private static string ProcInfo(string file, params string[] names)
         {
-            string line = File.ReadLines(file).First(l => l.Split(':')[0].Trim() == name);
+            var lines = File.ReadLines(file).ToList();
+            string line = names.Select(name => lines.FirstOrDefault(l => l.Split(':')[0].Trim() == name)).First(l => l != null);
             return line.Substring(line.IndexOf(':') + 1).Trim();
         }
     }
