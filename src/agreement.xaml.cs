@@ -11,7 +11,7 @@ namespace CameraSurveyProgram
 		// ウィンドウが閉じられないようにする処理
 		private static readonly int WM_SYSKEYDOWN = 0x0104;
 		private static readonly int VK_F4 = 0x73;
-		private const int GWL_STYLRE = -16;
+		private const int GWL_STYLE = -16;
 		private const int WS_SYSMENU = 0x00080000;
 		// ウィンドウが閉じられないようにする処理
 
@@ -24,9 +24,9 @@ namespace CameraSurveyProgram
 			// Clearing WS_SYSMENU removes the title-bar close button and the system menu. This
 			// runs in OnSourceInitialized because the window handle exists by then and the window
 			// is not yet shown.
-			int style = NativeMethods.GetWindowLong(hwnd, GWL_STYLRE);
+			int style = NativeMethods.GetWindowLong(hwnd, GWL_STYLE);
 			style &= ~WS_SYSMENU;
-			NativeMethods.SetWindowLong(hwnd, GWL_STYLRE, style);
+			NativeMethods.SetWindowLong(hwnd, GWL_STYLE, style);
 			// ウィンドウが閉じられないようにする処理
 		}
 		public Agreement()
@@ -150,14 +150,14 @@ namespace CameraSurveyProgram
 			// Only the first line of the desktop file is read. If the file is missing, the result
 			// is empty and GetRMDSPath falls back to the built-in URL.
 			string serverPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory) + @"\" + serverText;
-			string iconPath = string.Empty;
+			string url = string.Empty;
 			if (System.IO.File.Exists(serverPath))
 			{
 				System.IO.StreamReader reader = new System.IO.StreamReader(serverPath);
-				iconPath = reader.ReadLine();
+				url = reader.ReadLine();
 				reader.Close();
 			}
-			return iconPath;
+			return url;
 		}
 
 
