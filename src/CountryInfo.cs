@@ -141,17 +141,13 @@ namespace CameraSurveyProgram
             CSPRegData
         };
 
-        /// <summary>
-        /// This list begins with MRPRegData although its name says MRV. The list named MRP below
-        /// begins with MRVRegData.
-        /// </summary>
-        private static readonly List<string[]> MRVRegDataList = new List<string[]>()
+        private static readonly List<string[]> MRPRegDataList = new List<string[]>()
         {
             MRPRegData,
             CSPRegData
         };
 
-        private static readonly List<string[]> MRPRegDataList = new List<string[]>()
+        private static readonly List<string[]> MRVRegDataList = new List<string[]>()
         {
             MRVRegData,
             CSPRegData
@@ -170,8 +166,8 @@ namespace CameraSurveyProgram
             { "XFUtility3", XFURegDataList },
             { "CinemaRAWDevelopment", CRDRegDataList },
             { "CVMetadataPluginforAfterEffects", CPARegDataList },
-            { "MREALPlatform", MRVRegDataList },
-            { "MREALVisualizer", MRPRegDataList },
+            { "MREALPlatform", MRPRegDataList },
+            { "MREALVisualizer", MRVRegDataList },
         };
 
         /// <summary>
