@@ -850,7 +850,7 @@ namespace CameraSurveyProgram
         private static void RestartSelfWithDelayUsingCmd(int delaySeconds, string[] originalArgs)
         {
             string exePath = System.Reflection.Assembly.GetEntryAssembly().Location;
-            bool isEixtCount = false;
+            bool hasRestartCount = false;
 
             if ( originalArgs.Length > 3 )
             {
@@ -858,7 +858,7 @@ namespace CameraSurveyProgram
                 {
                     if (originalArgs[i].Equals("-restartcount"))
                     {
-                        isEixtCount = true;
+                        hasRestartCount = true;
                         // An existing -restartcount value is raised by one in place. When the flag
                         // is missing, a count of 1 is added, so each restart chain counts toward
                         // MAX_RESTART.
@@ -868,7 +868,7 @@ namespace CameraSurveyProgram
             }
 
             string argsStr = string.Join(" ", originalArgs.Select(arg => QuoteArgument(arg)));
-            if( !isEixtCount )
+            if( !hasRestartCount )
             {
                 argsStr += " -restartcount 1";
             }

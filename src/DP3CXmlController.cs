@@ -8,7 +8,7 @@ namespace CameraSurveyProgram
         public DP3CXmlController(string appNameBase) 
         {
             #region <XmlTypeInfo>
-            XmlTypeInfo XVersionInfo = new XmlTypeInfo 
+            XmlTypeInfo typeInfo = new XmlTypeInfo 
             { 
                 AppNameBase   = appNameBase,
                 TargetTag     = TargetTag.DP3C,
@@ -19,7 +19,7 @@ namespace CameraSurveyProgram
             };
             // Registers one file type for this device; it records PC, screen and
             // application-version details under the device's own file-format version.
-            xmlTypeInfo.Add(XVersionInfo);
+            xmlTypeInfo.Add(typeInfo);
             #endregion </XmlTypeInfo>
         }
     }

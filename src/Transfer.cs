@@ -16,13 +16,13 @@ namespace CameraSurveyProgram
             string serverPath = GetPESPPath();
 
             IJPLMCOM com_upload = new IJPLMCOM();
-            IntPtr pspuctl = com_upload.OpenServer(serverPath);
+            IntPtr plog = com_upload.OpenServer(serverPath);
 
             int count = fileList.Count;
             foreach (string filePath in fileList)
             {
                 Logging.WriteLog("    send file start");
-                if (!com_upload.SendServer(pspuctl, filePath, count))
+                if (!com_upload.SendServer(plog, filePath, count))
                 {
                     Logging.WriteLog("        send error");
                     break;
@@ -30,7 +30,7 @@ namespace CameraSurveyProgram
                 Logging.WriteLog("    send success");
                 count--;
             }
-            com_upload.CloseServer(pspuctl);
+            com_upload.CloseServer(plog);
         }
 
         /// <summary>

@@ -210,16 +210,16 @@ namespace CameraSurveyProgram
         /// </summary>
         private string calcBase64HashValue(string filePath){
             // システムの SHA256 情報
-            var _Sha = SHA256.Create();
+            var sha256 = SHA256.Create();
 
             // データ移し替えよう FileStream
-            FileStream f1 = new FileStream(filePath, FileMode.Open);
-            f1.Position = 0L;
+            FileStream fileStream = new FileStream(filePath, FileMode.Open);
+            fileStream.Position = 0L;
 
             // ハッシュ値
-            string hashValueBase64StrSafe = Convert.ToBase64String(_Sha.ComputeHash(f1)).Replace("+", "-");
+            string hashValueBase64StrSafe = Convert.ToBase64String(sha256.ComputeHash(fileStream)).Replace("+", "-");
             hashValueBase64StrSafe = hashValueBase64StrSafe.Replace("/", "_");
-            f1.Close();
+            fileStream.Close();
 
             Logging.WriteLog("    hashValueBase64StrSafe = " + hashValueBase64StrSafe);
             return hashValueBase64StrSafe;
@@ -231,17 +231,17 @@ namespace CameraSurveyProgram
         /// </summary>
         private string calcCheckHashValue(string fileBase64Hash, string randomStr){
             // システムの SHA256 情報
-            var _Sha = SHA256.Create();
+            var sha256 = SHA256.Create();
 
             string salt = fileBase64Hash + randomStr;
-            var _bytes = Encoding.ASCII.GetBytes(salt);
+            var bytes = Encoding.ASCII.GetBytes(salt);
 
             //チェックHASH値を算出
             for (var i = 0; i < 20; i++) //20回ループ
             {
-                _bytes = _Sha.ComputeHash(_bytes);
+                bytes = sha256.ComputeHash(bytes);
             }
-            var checkHashValue = Convert.ToBase64String(_bytes).Replace("+", "-");
+            var checkHashValue = Convert.ToBase64String(bytes).Replace("+", "-");
             checkHashValue = checkHashValue.Replace("/", "_");
 
             Logging.WriteLog("    checkHashValue = " + checkHashValue);
