@@ -196,9 +196,9 @@ namespace CameraSurveyProgram
                             // and the new path is kept.
                             exeReceivePath = MoveXmlFile(exeReceivePath, "CSP");
                         }
-                            // The multiple-instance message is shown once, on the first command,
-                            // and only when exactly one other copy was found.
-                            if (ps.Length == 2 && i == 0)
+                        // The multiple-instance message is shown once, on the first command,
+                        // and only when exactly one other copy was found.
+                        if (ps.Length == 2 && i == 0)
                         {
                             ErrorMessage.Show(CommonStrings.ERROR_MULTIPLE);
                         }

@@ -22,8 +22,7 @@ namespace CameraSurveyProgram
             // The stack buffer exists only for the duration of this call, so the native open must
             // not keep the pointer.
             uint* pResponse = stackalloc uint[256];
-            IntPtr plog = NativeMethods.OpenLogServer(url, null, null, pResponse);
-            return plog;
+            return NativeMethods.OpenLogServer(url, null, null, pResponse);
         }
         public bool SendServer(IntPtr plog, string fileName, int count)
         {

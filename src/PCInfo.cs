@@ -50,8 +50,7 @@ namespace CameraSurveyProgram
         {
             get
             {
-                var name = RegistryAccessor.GetRegistryValue<string>(CommonStrings.REG_ENVIRONMENT, CommonStrings.REG_ARCHITECTURE, Registry.LocalMachine);
-                return name;
+                return RegistryAccessor.GetRegistryValue<string>(CommonStrings.REG_ENVIRONMENT, CommonStrings.REG_ARCHITECTURE, Registry.LocalMachine);
             }
         }
 

@@ -21,13 +21,10 @@ namespace CameraSurveyProgram
         //------------- UUIDを作成してレジストリに登録
         public static string MakeUuid()
         {
-            string ret = string.Empty;
             System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US", false);
-            System.Guid g = System.Guid.NewGuid();
-            ret = g.ToString();
             // Uppercasing uses a fixed en-US culture, so the result does not depend on the user's
             // locale.
-            ret = "{" + ret.ToUpper(ci) + "}";
+            string ret = "{" + System.Guid.NewGuid().ToString().ToUpper(ci) + "}";
             SetUuid(ret);
 
             return ret;

@@ -169,8 +169,7 @@ namespace CameraSurveyProgram
                 {
                     // Without a ModelID the item has no DevID. With no camera values at all its
                     // data stays empty, and MakeFile writes no file for it.
-                    string spec = extractedData["ModelID"];
-                    mergedData.Add( "DevID", spec );
+                    mergedData.Add( "DevID", extractedData["ModelID"] );
                 }
                 if ( item.NeedsAppVersion )
                 {
@@ -184,7 +183,7 @@ namespace CameraSurveyProgram
                 }
                 if ( extractedData != null )
                 {
-                    extractedData?.ToList().ForEach( x => { mergedData.Add( x.Key, x.Value ); } );
+                    extractedData.ToList().ForEach( x => { mergedData.Add( x.Key, x.Value ); } );
                 }
                 // An empty name means no file was made. That item is then left out of the result
                 // and is not copied in test mode.
@@ -310,11 +309,9 @@ namespace CameraSurveyProgram
             int length = xmlData.IndexOf( _MODEL_ID ) - sIndex;
 
             string modelID = xmlData.Substring( sIndex, length );
+            if ( "80000350" == modelID )
             {
-                if ( "80000350" == modelID )
-                {
-                    return true;
-                }
+                return true;
             }
             return false;
         }

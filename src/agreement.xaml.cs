@@ -93,7 +93,7 @@ namespace CameraSurveyProgram
 			bool? ischecked = this.ageCheck.IsChecked;
 			// A null (indeterminate) IsChecked counts as unticked, so Agree is enabled only for
 			// true.
-			if ((ischecked.GetValueOrDefault() == true) && (ischecked != null))
+			if (ischecked == true)
 			{
 				this.agree.IsEnabled = true;
 			}
@@ -283,7 +283,7 @@ namespace CameraSurveyProgram
 				agreement.disagree.IsDefault = true;
 			}
 
-			bool? result = agreement.ShowDialog();
+			agreement.ShowDialog();
 
 			// The ShowDialog result is not used because the disagree path closes without setting
 			// DialogResult. selectAgreeState carries the answer for both buttons.
@@ -364,7 +364,7 @@ namespace CameraSurveyProgram
 
 		private void AgreeCountDownload(bool isAgree, string shortAppName)
 		{
-			string isAgreeText = isAgree == true ? "yes" : "no";
+			string isAgreeText = isAgree ? "yes" : "no";
 			// The whole URL is lowercased, including RMDSPath. For example, "ABC" with "yes" ends
 			// in "csp_abc_yes.txt". The request itself is the count; the body is only logged and
 			// errors are swallowed.
